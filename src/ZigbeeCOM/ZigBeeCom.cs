@@ -587,9 +587,9 @@ namespace CS.Base.ZigbeeCOM
                     // 找到数据包头
                     retract = Index - 1;
                     // With fewer than 7 characters after the '!', the frame may still be arriving.
-                    // This early return skips the trim below, so sp_data keeps everything until a
-                    // later event.
-                    if (sp_data.Length - Index < 7) return;
+                    // sp_data keeps it from its '<' until a later event, and drops the frames
+                    // before it, which are dispatched already.
+                    if (sp_data.Length - Index < 7) { sp_data = sp_data.Remove(0, retract); return; }
                     // An ID character equal to a marker character means this is not a header, and
                     // scanning goes on from the next character.
                     if (sp_data[Index + 1] == '<' || sp_data[Index + 1] == '>' || sp_data[Index + 1] == '!') continue;
