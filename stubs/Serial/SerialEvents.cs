@@ -52,14 +52,13 @@ namespace CS.Base.Stubs
                 {
                     try
                     {
+                        // Bytes waiting in another number than the last event saw have arrived
+                        // since, even while that event ran.
                         int count = port.IsOpen ? port.BytesToRead : 0;
                         int before;
                         waiting.TryGetValue(port, out before);
-                        if (count > before)
-                        {
+                        if (count > 0 && count != before)
                             onDataReceived.Invoke(port, new[] { args });
-                            count = port.IsOpen ? port.BytesToRead : 0;
-                        }
                         seen[port] = count;
                     }
                     catch (Exception)
