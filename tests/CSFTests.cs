@@ -34,10 +34,12 @@ namespace CS.Base.Tests
                 Assert.Equal(name, CSF.GetShortFile(RDS + @"\" + name, CSFolder.RDS));
                 Assert.Equal(RDS + @"\" + name, CSF.GetFullFile(name, CSFolder.RDS));
             }
-            foreach (string name in new[] { "CS.Base.dll", @"plugins\Tribot.dll" })
+            // Only a leading bin folder is the Bin folder: "cabin" and "Robin" stay as they are.
+            foreach (string name in new[] { "CS.Base.dll", @"plugins\Tribot.dll", @"cabin\Robin.dll" })
             {
                 Assert.Equal(name, CSF.GetShortFile(RDS + @"\bin\" + name, CSFolder.Bin));
                 Assert.Equal(RDS + @"\bin\" + name, CSF.GetFullFile(name, CSFolder.Bin));
+                Assert.Equal(RDS + @"\bin\" + name, CSF.GetFullFile(RDS + @"\bin\" + name, CSFolder.Bin));
             }
         }
 

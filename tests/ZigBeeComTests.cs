@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading;
 using CS.Base.Stubs;
 using CS.Base.ZigbeeCOM;
 using Xunit;
@@ -9,11 +10,13 @@ using Xunit;
 namespace CS.Base.Tests
 {
     /// <summary>
-    /// Runs over COM3, the loopback robot of stubs/Serial/robot.sh: all that is sent comes back.
+    /// Runs over COM3 and COM4, the loopback robots of stubs/Serial/robot.sh: all that is sent
+    /// comes back.
     /// </summary>
     public class ZigBeeComTests : IDisposable
     {
         ComPara COM3 = Port("COM3");
+        ComPara COM4 = Port("COM4");
 
         public ZigBeeComTests()
         {
@@ -24,6 +27,7 @@ namespace CS.Base.Tests
         {
             ZigBeeCom.Close(COM3, "01");
             ZigBeeCom.Close(COM3, "02");
+            ZigBeeCom.Close(COM4, "03");
         }
 
         static ComPara Port(string name)
@@ -97,6 +101,15 @@ namespace CS.Base.Tests
 
             ZigBeeCom.Send(COM3, "<!01!><!02ok!>".ToCharArray());
             Assert.Equal("02:ok", Next(received));
+
+            // A frame still arriving on one port is kept apart from another port's data.
+            Assert.True(ZigBeeCom.Open(COM4, "03", data => received.Add("03:" + new string(data)), null, 0));
+            ZigBeeCom.Send(COM3, "<!01abcdef".ToCharArray());
+            Thread.Sleep(200);
+            ZigBeeCom.Send(COM4, "<!03xyz!>".ToCharArray());
+            Assert.Equal("03:xyz", Next(received));
+            ZigBeeCom.Send(COM3, "ghijklmn!>".ToCharArray());
+            Assert.Equal("01:abcdefghijklmn", Next(received));
         }
 
         [Fact]
@@ -113,6 +126,22 @@ namespace CS.Base.Tests
             frame = Bytes("<01\x10\x20\x92><01A\\>B\x22>");
             ZigBeeCom.Send(COM3, frame, frame.Length);
             Assert.Equal(Bytes("A>B"), Next(received).Take(3));
+
+            // An escaped 0x5c is one data byte.
+            frame = Bytes("<01\x10\\\\\x20\xED>");
+            ZigBeeCom.Send(COM3, frame, frame.Length);
+            Assert.Equal(new byte[] { 0x10, 0x5c, 0x20 }, Next(received).Take(3));
+
+            // A frame still arriving on one port is kept apart from another port's data.
+            Assert.True(ZigBeeCom.Open(COM4, "03", null, data => received.Add(data), 1));
+            ZigBeeCom.Send(COM3, Bytes("<01\x10"), 4);
+            Thread.Sleep(200);
+            frame = Bytes("<03\x30\x31\xC4>");
+            ZigBeeCom.Send(COM4, frame, frame.Length);
+            Assert.Equal(0x30, Next(received)[0]);
+            frame = Bytes("\x20\x91>");
+            ZigBeeCom.Send(COM3, frame, frame.Length);
+            Assert.Equal(new byte[] { 0x10, 0x20 }, Next(received).Take(2));
         }
 
         [Fact]

@@ -96,11 +96,10 @@ namespace CS.Base.Doc
             string path = Get(fd);
             string folder = GetShortFile_MSRDS(path);
              
-            if (folder.Length > 0 && FileName.Contains(folder))
-                FileName = FileName.Replace(folder, "\\");
+            if (folder.Length > 0 && FileName.StartsWith(folder + "\\"))
+                FileName = FileName.Substring(folder.Length + 1);
              
-            // Collapses the doubled separator left where folder was replaced by "\" next to an
-            // existing one.
+            // Collapses doubled separators in the name.
             FileName = FileName.Replace("\\\\", "\\");
 
             return path + FileName;
@@ -118,10 +117,10 @@ namespace CS.Base.Doc
             string path = GetShortFile_MSRDS(Get(fd));
             string folder = GetShortFile_MSRDS(path);
             
-            // Unlike GetFullFile, the folder and its separator are removed, leaving a path
-            // relative to that folder.
-            if (folder.Length > 1 && FileName.Contains(folder))
-                FileName = FileName.Replace(folder + "\\", "");
+            // A leading folder segment and its separator are removed, leaving a path relative to
+            // that folder.
+            if (folder.Length > 1 && FileName.StartsWith(folder + "\\"))
+                FileName = FileName.Substring(folder.Length + 1);
             
             FileName = FileName.Replace("\\\\", "\\");
             

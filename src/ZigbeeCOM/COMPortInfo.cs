@@ -47,8 +47,10 @@ namespace CS.Base.ZigbeeCOM
             using (Searcher)
             {
                 string desc = null;
-                foreach (ManagementObject obj in Searcher.Get())
+                using (ManagementObjectCollection found = Searcher.Get())
+                foreach (ManagementObject obj in found)
                 {
+                    using (obj)
                     if (obj != null)
                     {
                         object captionObj = obj["Caption"];

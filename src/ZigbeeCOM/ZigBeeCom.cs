@@ -257,7 +257,7 @@ namespace CS.Base.ZigbeeCOM
                     robotpaser.Paser = packet_paser;
                 else if (Protocal_Type == 1)
                     robotpaser.Paser_Hm = Packet_paser_Hm;
-                port.RobotParser.Add(robotpaser);
+                lock (port.RobotParser) port.RobotParser.Add(robotpaser);
             }
             catch (Exception ex)
             {
@@ -270,10 +270,15 @@ namespace CS.Base.ZigbeeCOM
         private static ComPort FindComPort(string ComName)
         {
             if (ComName == null) return null;
-            foreach (var port in _ComPorts)
+            // The receive handlers search the port and handler lists on the serial event thread
+            // while Open, Close and DetectUnplug change them, so both sides hold the list's lock.
+            lock (_ComPorts)
             {
-                if (ComName.Equals(port.Port.PortName))
-                    return port;
+                foreach (var port in _ComPorts)
+                {
+                    if (ComName.Equals(port.Port.PortName))
+                        return port;
+                }
             }
             return null;
         }
@@ -291,10 +296,13 @@ namespace CS.Base.ZigbeeCOM
                     return null;
                 else
                 {
-                    foreach (RobotPacketPaser parser in port.RobotParser)
+                    lock (port.RobotParser)
                     {
-                        if (parser.robID == roboID)
-                            return parser.Paser;
+                        foreach (RobotPacketPaser parser in port.RobotParser)
+                        {
+                            if (parser.robID == roboID)
+                                return parser.Paser;
+                        }
                     }
                     return null;
                 }
@@ -309,10 +317,13 @@ namespace CS.Base.ZigbeeCOM
                     return null;
                 else
                 {
-                    foreach (RobotPacketPaser parser in port.RobotParser)
+                    lock (port.RobotParser)
                     {
-                        if (parser.robID == roboID)
-                            return parser.Paser_Hm;
+                        foreach (RobotPacketPaser parser in port.RobotParser)
+                        {
+                            if (parser.robID == roboID)
+                                return parser.Paser_Hm;
+                        }
                     }
                     return null;
                 }
@@ -359,7 +370,7 @@ namespace CS.Base.ZigbeeCOM
                 comport.Port = sp;
                 // The port is added to _ComPorts only after Open succeeds, so a failed open leaves
                 // nothing to close.
-                _ComPorts.Add(comport);
+                lock (_ComPorts) _ComPorts.Add(comport);
                 // Protocol types other than 0 and 1 leave the port open with no receive handler
                 // attached.
                 if (Protocal_Type == 0)
@@ -386,18 +397,9 @@ namespace CS.Base.ZigbeeCOM
         /// 串口数据接收
         /// </summary>
         private static List<ComPort> _ComPorts = new List<ComPort>();
-        private static string sp_data = "";
         private static List<string> dataRec = new List<string>();
-        // 是否进行转义处理标志
-        private static Boolean bCharConveter = false;
-        // 串口消息处理状态
-        private static EnumMsgProcessState ProcessState = EnumMsgProcessState.msgProcessBegin;
-        // 用于存放机器人数据包
-        private static byte[] Hm_Data = new byte[256];
         // 数据包最大长度
         private static int MSG_MAX_DATA = 255;
-        // 数据包处理索引
-        private static int Hummanod_Packet_index = 0;
 
         /// <summary>
         /// 串口对应的communication channel, used to send data back to robot thread
@@ -413,6 +415,17 @@ namespace CS.Base.ZigbeeCOM
             public string PortName;
             public SerialPort Port = new SerialPort();
             public List<RobotPacketPaser> RobotParser = new List<RobotPacketPaser>();
+            // The receive state is kept per port, so ports receiving at the same time keep their
+            // data apart.
+            public string sp_data = "";
+            // 是否进行转义处理标志
+            public Boolean bCharConveter = false;
+            // 串口消息处理状态
+            public EnumMsgProcessState ProcessState = EnumMsgProcessState.msgProcessBegin;
+            // 用于存放机器人数据包
+            public byte[] Hm_Data = new byte[256];
+            // 数据包处理索引
+            public int Hummanod_Packet_index = 0;
         }
         #endregion
 
@@ -450,7 +463,7 @@ namespace CS.Base.ZigbeeCOM
             }
 
             if(p==null) return -2;
-            port.RobotParser.Remove(p);
+            lock (port.RobotParser) port.RobotParser.Remove(p);
 
             if (port.RobotParser.Count == 0)
             {
@@ -461,7 +474,7 @@ namespace CS.Base.ZigbeeCOM
                             // If Close throws, the port stays in _ComPorts while its handler list
                             // is already empty.
                             port.Port.Close();
-                            _ComPorts.Remove(port);
+                            lock (_ComPorts) _ComPorts.Remove(port);
                             Application.DoEvents();
                             System.Threading.Thread.Sleep(200);
                         }
@@ -530,16 +543,17 @@ namespace CS.Base.ZigbeeCOM
         private static void _serial_port_DataReceived_Tribot(object sender, SerialDataReceivedEventArgs e)
         {
             // Tribot frames look like <!ID body!> with a two-character ID. Text accumulates in
-            // sp_data across events, so a frame split over several reads is completed later. Each
-            // frame found is passed to the handler registered for its ID, without the markers or
-            // the ID.
+            // the port's sp_data across events, so a frame split over several reads is completed
+            // later. Each frame found is passed to the handler registered for its ID, without the
+            // markers or the ID.
             if (sender == null) return;
             SerialPort port = (SerialPort)sender; 
 
             // Fewer than 8 waiting bytes are left in the driver buffer and are read together with
             // later data once an event sees at least 8.
             if (port.BytesToRead < 8) return;
-             
+            ComPort cp = FindComPort(port.PortName);
+            if (cp == null) return;
 
             string buf = port.ReadExisting();
              
@@ -547,19 +561,18 @@ namespace CS.Base.ZigbeeCOM
             // Until a header is seen, RID stays "!!". A parsed ID never contains '!', so body text
             // before the first header reaches only a handler registered under that exact ID.
             string RID = "!!";
-            sp_data += buf;
+            cp.sp_data += buf;
             int retract = 0;
 
             // The loop looks one character behind and one ahead, so it runs from 1 to Length - 2.
-            for (int Index = 1; Index < sp_data.Length - 1; Index++)
+            for (int Index = 1; Index < cp.sp_data.Length - 1; Index++)
             {
                 // The end marker is tested before the current character is appended, so o_buf
                 // holds only body characters when dispatched.
-                if (sp_data[Index] == '!' && sp_data[Index + 1] == '>')
+                if (cp.sp_data[Index] == '!' && cp.sp_data[Index + 1] == '>')
                 {
                     // 找到数据包尾
                     retract = Index + 1; 
-                    ComPort cp = FindComPort(port.PortName);
 
                     if (cp == null)
                     {
@@ -578,23 +591,23 @@ namespace CS.Base.ZigbeeCOM
                         packet_parser(o_buf.ToCharArray());
                     }
                 }
-                o_buf += sp_data[Index].ToString(); 
+                o_buf += cp.sp_data[Index].ToString(); 
                
                 // On a header, the two ID characters are skipped and o_buf restarts, so text
                 // between a previous end marker and this header is never dispatched.
-                if (sp_data[Index - 1] == '<' && sp_data[Index] == '!')
+                if (cp.sp_data[Index - 1] == '<' && cp.sp_data[Index] == '!')
                 {
                     // 找到数据包头
                     retract = Index - 1;
                     // With fewer than 7 characters after the '!', the frame may still be arriving.
                     // sp_data keeps it from its '<' until a later event, and drops the frames
                     // before it, which are dispatched already.
-                    if (sp_data.Length - Index < 7) { sp_data = sp_data.Remove(0, retract); return; }
+                    if (cp.sp_data.Length - Index < 7) { cp.sp_data = cp.sp_data.Remove(0, retract); return; }
                     // An ID character equal to a marker character means this is not a header, and
                     // scanning goes on from the next character.
-                    if (sp_data[Index + 1] == '<' || sp_data[Index + 1] == '>' || sp_data[Index + 1] == '!') continue;
-                    if (sp_data[Index + 2] == '<' || sp_data[Index + 2] == '>' || sp_data[Index + 2] == '!') continue;
-                    RID = sp_data[Index + 1].ToString() + sp_data[Index + 2].ToString();
+                    if (cp.sp_data[Index + 1] == '<' || cp.sp_data[Index + 1] == '>' || cp.sp_data[Index + 1] == '!') continue;
+                    if (cp.sp_data[Index + 2] == '<' || cp.sp_data[Index + 2] == '>' || cp.sp_data[Index + 2] == '!') continue;
+                    RID = cp.sp_data[Index + 1].ToString() + cp.sp_data[Index + 2].ToString();
                     Index += 2;
                     o_buf = "";
                 }
@@ -603,59 +616,38 @@ namespace CS.Base.ZigbeeCOM
             // complete frame, or up to the '<' of the last header. Example: "<!01ab!>" dispatches
             // "ab" to ID "01", retract is 7, and only ">" remains.
             if(retract>0)
-            sp_data = sp_data.Remove(0, retract);
+            cp.sp_data = cp.sp_data.Remove(0, retract);
             // Once more than 4096 characters stay unconsumed, the buffer is discarded, including
             // any partial frame.
-            if (sp_data.Length > 4096)
-               sp_data = "";
+            if (cp.sp_data.Length > 4096)
+               cp.sp_data = "";
         }
 
 
         #region Humanoid robot serial port data receive
         // receive Process packet for Humanoid robot,once receive the wholer packet, sent to robot thread for process
-        private static void ProcessPakcet(SerialPort port, int len)
+        private static void ProcessPakcet(ComPort cp, int len)
         {
             // Hm_Data[0..len-1] holds one frame without its '<' and '>': two ID bytes, then the
             // payload, then a checksum byte. The handler receives an array of len bytes with the
             // payload starting at index 0. Entries not written stay zero.
-            ComPort cp = FindComPort(port.PortName);
             int checksum = 0;
-            // This local starts true, so the byte at index 2 is always taken as is. The static
-            // flag of the same name is not touched here.
-            bool bCharConveter = true;
 
             byte[] data = new byte[len];
             string RobotID = "";
-            RobotID += ((char)Hm_Data[0]).ToString() + ((char)Hm_Data[1]).ToString();
-            checksum += Hm_Data[0] + Hm_Data[1];
+            RobotID += ((char)cp.Hm_Data[0]).ToString() + ((char)cp.Hm_Data[1]).ToString();
+            checksum += cp.Hm_Data[0] + cp.Hm_Data[1];
             for (int i = 2; i < len - 1; i++)
             {
-                // A 0x5c byte not preceded by another one is skipped and makes the next byte
-                // literal.
-                if (!bCharConveter)
-                {
-                    if (Hm_Data[i] == 0x5c)
-                    {
-                        bCharConveter = true;
-                    }
-                    else
-                    {
-                        bCharConveter = false;
-                        data[i - 2] = Hm_Data[i];
-                        checksum += Hm_Data[i];
-                    }
-                }
-                else
-                {
-                    bCharConveter = false;
-                    data[i - 2] = Hm_Data[i];
-                    checksum += Hm_Data[i];
-                }
+                // The receive handler has already dropped each escape byte, so every byte here is
+                // data.
+                data[i - 2] = cp.Hm_Data[i];
+                checksum += cp.Hm_Data[i];
             }
             // The checksum is the sum of the ID and payload bytes modulo 256 (2 << 7). Example: ID
             // "01" (0x30 + 0x31) with payload 0xF0 sums to 0x151, so the last byte must be 0x51.
             // On a mismatch the frame is dropped silently.
-            if (checksum % (2 << 7) != Hm_Data[len - 1])
+            if (checksum % (2 << 7) != cp.Hm_Data[len - 1])
             {
                 return;
             }
@@ -670,10 +662,12 @@ namespace CS.Base.ZigbeeCOM
         {
             // Byte-level framing for Humanoid packets: '<' starts a frame, '>' ends it, and 0x5c
             // makes the following byte literal so it cannot start or end one. ProcessState,
-            // Hm_Data and the index are static, so a frame split across events continues where it
-            // stopped. The same state is shared by every port using this handler.
+            // Hm_Data and the index are kept per port, so a frame split across events continues
+            // where it stopped.
             if (sender == null) return;
             SerialPort port = (SerialPort)sender;
+            ComPort cp = FindComPort(port.PortName);
+            if (cp == null) return;
             // Only bytes present when the event fired are read here. Later bytes raise another
             // event.
             int count = port.BytesToRead;
@@ -684,46 +678,46 @@ namespace CS.Base.ZigbeeCOM
                     byte bData = (byte)port.ReadByte();
                     // The escape byte itself is never stored. The flag is cleared at the end of
                     // the next iteration, after that byte has been handled.
-                    if (bCharConveter == false && bData == 0x5c) {bCharConveter = true; continue;} 
-                    switch (ProcessState)
+                    if (cp.bCharConveter == false && bData == 0x5c) {cp.bCharConveter = true; continue;} 
+                    switch (cp.ProcessState)
                     {
                         case EnumMsgProcessState.msgProcessBegin:
-                            if (bData == '<' && bCharConveter ==false)
+                            if (bData == '<' && cp.bCharConveter ==false)
                             {
-                                ProcessState = EnumMsgProcessState.msgHeaderFound;
-                                Hummanod_Packet_index = 0;
+                                cp.ProcessState = EnumMsgProcessState.msgHeaderFound;
+                                cp.Hummanod_Packet_index = 0;
                             }
                             break;
                         case EnumMsgProcessState.msgHeaderFound:
                             // Hm_Data holds 256 bytes. A frame reaching 255 stored bytes is
                             // abandoned, and the search for '<' restarts.
-                            if (Hummanod_Packet_index >= MSG_MAX_DATA)
+                            if (cp.Hummanod_Packet_index >= MSG_MAX_DATA)
                             {
-                                ProcessState = EnumMsgProcessState.msgProcessBegin;
-                                Hummanod_Packet_index = 0;
+                                cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
+                                cp.Hummanod_Packet_index = 0;
                                 break;
                             }
 
-                            if (bData == '>' && bCharConveter == false)
+                            if (bData == '>' && cp.bCharConveter == false)
                             {
-                                ProcessState = EnumMsgProcessState.msgProcessBegin;
+                                cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
                                 // Frames of fewer than 5 stored bytes are discarded before
                                 // ProcessPakcet, which reads two ID bytes and a checksum.
-                                if (Hummanod_Packet_index < 5)
+                                if (cp.Hummanod_Packet_index < 5)
                                 {
-                                    Hummanod_Packet_index = 0;
+                                    cp.Hummanod_Packet_index = 0;
                                     break;
                                 }
-                                ProcessPakcet(port, Hummanod_Packet_index);
+                                ProcessPakcet(cp, cp.Hummanod_Packet_index);
                             }
-                            Hm_Data[Hummanod_Packet_index] = bData;
-                            Hummanod_Packet_index++;
+                            cp.Hm_Data[cp.Hummanod_Packet_index] = bData;
+                            cp.Hummanod_Packet_index++;
                             break;
                         default:
-                            ProcessState = EnumMsgProcessState.msgProcessBegin;
+                            cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
                             break;
                     }
-                    bCharConveter = false;
+                    cp.bCharConveter = false;
                 }
             }
             finally { }
@@ -763,7 +757,7 @@ namespace CS.Base.ZigbeeCOM
             {
                 try
                 {
-                    _ComPorts.Remove(match);
+                    lock (_ComPorts) _ComPorts.Remove(match);
                     match.Port.Close(); 
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(200);

@@ -70,9 +70,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         internal Dictionary<string, object> Properties = new Dictionary<string, object>();
+
+        public void Dispose()
+        {
+        }
 
         public object this[string propertyName]
         {
@@ -83,7 +87,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private List<ManagementObject> _Objects;
 
@@ -95,6 +99,10 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return _Objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
