@@ -342,10 +342,8 @@ namespace CS.Base.ZigbeeCOM
             ComPara compara, string RobotID, ParsePacket packet_paser, int Protocal_Type
        )
         {
-            System.IO.Ports.SerialPort sp = new System.IO.Ports.SerialPort();;
-
             // 初始化SerialPort对象
-            sp = new System.IO.Ports.SerialPort();
+            System.IO.Ports.SerialPort sp = new System.IO.Ports.SerialPort();
              
             // These setters run outside the try below. An invalid value, such as the zero BaudRate
             // or DataBits of a default ComPara or a null PortName, throws out of OpenCom and
