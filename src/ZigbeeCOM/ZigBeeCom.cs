@@ -465,22 +465,18 @@ namespace CS.Base.ZigbeeCOM
 
             if (port.RobotParser.Count == 0)
             {
-                { 
-                    {
-                        try
-                        {
-                            // If Close throws, the port stays in _ComPorts while its handler list
-                            // is already empty.
-                            port.Port.Close();
-                            lock (_ComPorts) _ComPorts.Remove(port);
-                            Application.DoEvents();
-                            System.Threading.Thread.Sleep(200);
-                        }
-                        catch
-                        {
-                            return -3;
-                        }
-                    }
+                try
+                {
+                    // If Close throws, the port stays in _ComPorts while its handler list
+                    // is already empty.
+                    port.Port.Close();
+                    lock (_ComPorts) _ComPorts.Remove(port);
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(200);
+                }
+                catch
+                {
+                    return -3;
                 }
             }
             return 1;
@@ -669,56 +665,52 @@ namespace CS.Base.ZigbeeCOM
             // Only bytes present when the event fired are read here. Later bytes raise another
             // event.
             int count = port.BytesToRead;
-            try
+            for (int i = 0; i < count; i++)
             {
-                for (int i = 0; i < count; i++)
+                byte bData = (byte)port.ReadByte();
+                // The escape byte itself is never stored. The flag is cleared at the end of
+                // the next iteration, after that byte has been handled.
+                if (cp.bCharConveter == false && bData == 0x5c) {cp.bCharConveter = true; continue;} 
+                switch (cp.ProcessState)
                 {
-                    byte bData = (byte)port.ReadByte();
-                    // The escape byte itself is never stored. The flag is cleared at the end of
-                    // the next iteration, after that byte has been handled.
-                    if (cp.bCharConveter == false && bData == 0x5c) {cp.bCharConveter = true; continue;} 
-                    switch (cp.ProcessState)
-                    {
-                        case EnumMsgProcessState.msgProcessBegin:
-                            if (bData == '<' && cp.bCharConveter ==false)
-                            {
-                                cp.ProcessState = EnumMsgProcessState.msgHeaderFound;
-                                cp.Hummanod_Packet_index = 0;
-                            }
+                    case EnumMsgProcessState.msgProcessBegin:
+                        if (bData == '<' && cp.bCharConveter ==false)
+                        {
+                            cp.ProcessState = EnumMsgProcessState.msgHeaderFound;
+                            cp.Hummanod_Packet_index = 0;
+                        }
+                        break;
+                    case EnumMsgProcessState.msgHeaderFound:
+                        // Hm_Data holds 256 bytes. A frame reaching 255 stored bytes is
+                        // abandoned, and the search for '<' restarts.
+                        if (cp.Hummanod_Packet_index >= MSG_MAX_DATA)
+                        {
+                            cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
+                            cp.Hummanod_Packet_index = 0;
                             break;
-                        case EnumMsgProcessState.msgHeaderFound:
-                            // Hm_Data holds 256 bytes. A frame reaching 255 stored bytes is
-                            // abandoned, and the search for '<' restarts.
-                            if (cp.Hummanod_Packet_index >= MSG_MAX_DATA)
+                        }
+
+                        if (bData == '>' && cp.bCharConveter == false)
+                        {
+                            cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
+                            // Frames of fewer than 5 stored bytes are discarded before
+                            // ProcessPakcet, which reads two ID bytes and a checksum.
+                            if (cp.Hummanod_Packet_index < 5)
                             {
-                                cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
                                 cp.Hummanod_Packet_index = 0;
                                 break;
                             }
-
-                            if (bData == '>' && cp.bCharConveter == false)
-                            {
-                                cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
-                                // Frames of fewer than 5 stored bytes are discarded before
-                                // ProcessPakcet, which reads two ID bytes and a checksum.
-                                if (cp.Hummanod_Packet_index < 5)
-                                {
-                                    cp.Hummanod_Packet_index = 0;
-                                    break;
-                                }
-                                ProcessPakcet(cp, cp.Hummanod_Packet_index);
-                            }
-                            cp.Hm_Data[cp.Hummanod_Packet_index] = bData;
-                            cp.Hummanod_Packet_index++;
-                            break;
-                        default:
-                            cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
-                            break;
-                    }
-                    cp.bCharConveter = false;
+                            ProcessPakcet(cp, cp.Hummanod_Packet_index);
+                        }
+                        cp.Hm_Data[cp.Hummanod_Packet_index] = bData;
+                        cp.Hummanod_Packet_index++;
+                        break;
+                    default:
+                        cp.ProcessState = EnumMsgProcessState.msgProcessBegin;
+                        break;
                 }
+                cp.bCharConveter = false;
             }
-            finally { }
         }
 
         #endregion
