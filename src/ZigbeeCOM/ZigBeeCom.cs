@@ -568,22 +568,15 @@ namespace CS.Base.ZigbeeCOM
                     // 找到数据包尾
                     retract = Index + 1; 
 
-                    if (cp == null)
+                    // An empty body is dropped without calling the handler.
+                    if (o_buf.Length < 1)
                     {
-                        o_buf = ""; continue;
+                        o_buf = "";
+                        continue;
                     }
-                    else
-                    {
-                        // An empty body is dropped without calling the handler.
-                        if (o_buf.Length < 1)
-                        {
-                            o_buf = "";
-                            continue;
-                        }
-                        ParsePacket packet_parser = FindParser(cp, RID);
-                        if (packet_parser == null) { o_buf = ""; continue; }
-                        packet_parser(o_buf.ToCharArray());
-                    }
+                    ParsePacket packet_parser = FindParser(cp, RID);
+                    if (packet_parser == null) { o_buf = ""; continue; }
+                    packet_parser(o_buf.ToCharArray());
                 }
                 o_buf += cp.sp_data[Index].ToString(); 
                
