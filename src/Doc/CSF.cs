@@ -22,12 +22,12 @@ namespace CS.Base.Doc
 
         public static string GetSoftwareName()
         {
-            return (string)SoftwareName.Clone();
+            return SoftwareName;
         }
 
         public static string GetUserType()
         {
-            return (string)UserType.Clone();
+            return UserType;
         }
          
         public static string Get(CSFolder fd)
