@@ -621,8 +621,7 @@ namespace CS.Base.ZigbeeCOM
             int checksum = 0;
 
             byte[] data = new byte[len];
-            string RobotID = "";
-            RobotID += ((char)cp.Hm_Data[0]).ToString() + ((char)cp.Hm_Data[1]).ToString();
+            string RobotID = ((char)cp.Hm_Data[0]).ToString() + ((char)cp.Hm_Data[1]).ToString();
             checksum += cp.Hm_Data[0] + cp.Hm_Data[1];
             for (int i = 2; i < len - 1; i++)
             {
